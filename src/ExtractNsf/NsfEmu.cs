@@ -1,0 +1,141 @@
+namespace ExtractNsf
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+
+    public partial class NsfEmu : IDisposable
+    {
+        unsafe private Nsf_Emu* emu;
+
+        public unsafe NsfEmu()
+        {
+            Nsf_Emu* memory = (Nsf_Emu*) Module1.malloc((uint) 0x3d98);
+            Nsf_Emu* instance = null;
+            bool constructed = false;
+            try
+            {
+                if (memory != null)
+                {
+                    instance = Module1.adh(memory);
+                    constructed = true;
+                }
+                else
+                {
+                    instance = null;
+                    constructed = true;
+                }
+            }
+            finally
+            {
+                if (!constructed)
+                {
+                    Module1.op((void*) memory);
+                }
+            }
+            this.emu = instance;
+            *((sbyte*) ((byte*) instance + 0xe0)) = (sbyte) 1;
+        }
+
+        ~NsfEmu()
+        {
+            this.FinalizeEmulator();
+        }
+
+        private void FinalizeEmulator()
+        {
+            this.agv();
+        }
+
+        public unsafe int SampleRate
+        {
+            get
+            {
+                return *((int*) ((byte*) this.emu + 0xc0));
+            }
+            set
+            {
+                sbyte* error = Module1.wt((Music_Emu*) this.emu, value);
+                if (error != null)
+                {
+                    throw new Exception(new string(error));
+                }
+            }
+        }
+
+        public unsafe double Gain
+        {
+            set
+            {
+                *((double*) ((byte*) this.emu + 0xb8)) = value;
+            }
+        }
+
+        public unsafe int TrackCount
+        {
+            get
+            {
+                return *((int*) ((byte*) this.emu + 8));
+            }
+        }
+
+        public unsafe int CurrentTrack
+        {
+            get
+            {
+                return *((int*) ((byte*) this.emu + 0xc4));
+            }
+        }
+
+        public unsafe string Warning
+        {
+            get
+            {
+                Gme_File* file = (Gme_File*) this.emu;
+                sbyte* text = (sbyte*) *((int*) ((byte*) file + 0x10));
+                *((int*) ((byte*) file + 0x10)) = 0;
+                if (text == null)
+                {
+                    return null;
+                }
+                return new string(text);
+            }
+        }
+
+        public unsafe int Tell
+        {
+            get
+            {
+                return Module1.xd((Music_Emu*) this.emu);
+            }
+        }
+
+        public unsafe void StartTrack(int trackNumber)
+        {
+            sbyte* error = Module1.xa((Music_Emu*) this.emu, trackNumber);
+            if (error != null)
+            {
+                throw new Exception(new string(error));
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        unsafe protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                this.agv();
+            }
+            else
+            {
+                this.agv();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
