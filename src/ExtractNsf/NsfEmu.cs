@@ -1,5 +1,6 @@
 namespace ExtractNsf
 {
+    using msclr.interop;
     using System;
     using System.Runtime.ExceptionServices;
     using System.Runtime.InteropServices;
@@ -92,8 +93,8 @@ namespace ExtractNsf
             get
             {
                 Gme_File* file = (Gme_File*) this.emu;
-                sbyte* text = (sbyte*) *((int*) ((byte*) file + 0x10));
-                *((int*) ((byte*) file + 0x10)) = 0;
+                sbyte* text = (sbyte*) *((IntPtr*) ((byte*) file + 0x10));
+                *((IntPtr*) ((byte*) file + 0x10)) = IntPtr.Zero;
                 if (text == null)
                 {
                     return null;
@@ -117,6 +118,41 @@ namespace ExtractNsf
             {
                 throw new Exception(new string(error));
             }
+        }
+
+        public unsafe void Load(string path)
+        {
+            using (marshal_context context = new marshal_context())
+            {
+                sbyte* error = Module1.wf((Gme_File*) this.emu, context.marshal_as_char(path));
+                if (error != null)
+                {
+                    throw new Exception(new string(error));
+                }
+            }
+        }
+
+        public unsafe void Play(short[] buffer)
+        {
+            fixed (short* samples = buffer)
+            {
+                sbyte* error = Module1.xb((Music_Emu*) this.emu, buffer.Length, samples);
+                if (error != null)
+                {
+                    throw new Exception(new string(error));
+                }
+            }
+        }
+
+        unsafe private void agv()
+        {
+            Nsf_Emu* current = this.emu;
+            if (current != null)
+            {
+                Module1.adi(current);
+                Module1.op((void*) current);
+            }
+            this.emu = null;
         }
 
         [HandleProcessCorruptedStateExceptions]

@@ -1,5 +1,6 @@
 namespace ExtractNsf
 {
+    using msclr.interop;
     using System;
     using System.Runtime.ExceptionServices;
     using System.Runtime.InteropServices;
@@ -7,6 +8,37 @@ namespace ExtractNsf
     public class WaveWriter : IDisposable
     {
         unsafe private Wave_Writer* writer;
+
+        public unsafe WaveWriter(string path, int sampleRate)
+        {
+            using (marshal_context context = new marshal_context())
+            {
+                Wave_Writer* memory = (Wave_Writer*) Module1.malloc((uint) 0x18);
+                Wave_Writer* instance = null;
+                bool constructed = false;
+                try
+                {
+                    if (memory != null)
+                    {
+                        instance = Module1.pg(memory, sampleRate, context.marshal_as_wchar(path));
+                        constructed = true;
+                    }
+                    else
+                    {
+                        instance = null;
+                        constructed = true;
+                    }
+                }
+                finally
+                {
+                    if (!constructed)
+                    {
+                        Module1.delete((void*) memory, 0x18);
+                    }
+                }
+                this.writer = instance;
+            }
+        }
 
         ~WaveWriter()
         {
@@ -28,6 +60,14 @@ namespace ExtractNsf
             get
             {
                 return *((int*) ((byte*) this.writer + 8));
+            }
+        }
+
+        public unsafe void Write(short[] samples)
+        {
+            fixed (short* data = samples)
+            {
+                Module1.ph(this.writer, data, samples.Length);
             }
         }
 

@@ -12,6 +12,20 @@ namespace msclr.interop
         {
         }
 
+        public sbyte* marshal_as_char(string _from_object)
+        {
+            sbyte* _to_object;
+            this._clean_up_list.AddLast(new NativeBuffer(&_to_object, _from_object));
+            return _to_object;
+        }
+
+        public char* marshal_as_wchar(string _from_object)
+        {
+            char* _to_object;
+            this._clean_up_list.AddLast(new MarshaledString(&_to_object, _from_object));
+            return _to_object;
+        }
+
         private void CleanUp()
         {
             LinkedList<object>.Enumerator enumerator = this._clean_up_list.GetEnumerator();
