@@ -26,7 +26,7 @@ internal static unsafe class Module1
     }
 
     // Nsf_Emu::operator delete
-    internal static void op(void* block)
+    internal static void Nsf_Emu_delete(void* block)
     {
         NativeMemory.Free(block);
     }
@@ -38,7 +38,7 @@ internal static unsafe class Module1
     }
 
     // operator delete[]
-    internal static void agt(void* block)
+    internal static void delete_array(void* block)
     {
         NativeMemory.Free(block);
     }
@@ -56,7 +56,7 @@ internal static unsafe class Module1
     }
 
     // Nsf_Emu::Nsf_Emu
-    internal static Nsf_Emu* adh(Nsf_Emu* emu)
+    internal static Nsf_Emu* Nsf_Emu_constructor(Nsf_Emu* emu)
     {
         *emu = default;
         emu->music.gain = 1.0;
@@ -64,13 +64,13 @@ internal static unsafe class Module1
     }
 
     // Nsf_Emu::~Nsf_Emu
-    internal static void adi(Nsf_Emu* emu)
+    internal static void Nsf_Emu_destructor(Nsf_Emu* emu)
     {
         gme_delete(emu->music.file.gme);
     }
 
     // Music_Emu::set_sample_rate
-    internal static sbyte* wt(Music_Emu* emu, int sampleRate)
+    internal static sbyte* Music_Emu_set_sample_rate(Music_Emu* emu, int sampleRate)
     {
         emu->file.gme = gme_new_emu(gme_identify_extension("nsf"), sampleRate);
         if (emu->file.gme == IntPtr.Zero)
@@ -82,7 +82,7 @@ internal static unsafe class Module1
     }
 
     // Gme_File::load_file
-    internal static sbyte* wf(Gme_File* file, sbyte* path)
+    internal static sbyte* Gme_File_load_file(Gme_File* file, sbyte* path)
     {
         sbyte* error = gme_load_file(file->gme, path);
         file->track_count = gme_track_count(file->gme);
@@ -95,7 +95,7 @@ internal static unsafe class Module1
     }
 
     // Music_Emu::start_track
-    internal static sbyte* xa(Music_Emu* emu, int track)
+    internal static sbyte* Music_Emu_start_track(Music_Emu* emu, int track)
     {
         gme_ignore_silence(emu->file.gme, emu->ignore_silence ? 1 : 0);
         sbyte* error = gme_start_track(emu->file.gme, track);
@@ -107,7 +107,7 @@ internal static unsafe class Module1
     }
 
     // Music_Emu::play
-    internal static sbyte* xb(Music_Emu* emu, int count, short* samples)
+    internal static sbyte* Music_Emu_play(Music_Emu* emu, int count, short* samples)
     {
         sbyte* error = gme_play(emu->file.gme, count, samples);
         for (int i = 0; i < count; i++)
@@ -123,13 +123,13 @@ internal static unsafe class Module1
     }
 
     // Music_Emu::tell
-    internal static int xd(Music_Emu* emu)
+    internal static int Music_Emu_tell(Music_Emu* emu)
     {
         return gme_tell(emu->file.gme);
     }
 
     // Wave_Writer::Wave_Writer
-    internal static Wave_Writer* pg(Wave_Writer* writer, int sampleRate, char* path)
+    internal static Wave_Writer* Wave_Writer_constructor(Wave_Writer* writer, int sampleRate, char* path)
     {
         FileStream file = new FileStream(new string(path), FileMode.Create);
         file.Write(new byte[44]);
@@ -138,14 +138,14 @@ internal static unsafe class Module1
     }
 
     // Wave_Writer::write
-    internal static void ph(Wave_Writer* writer, short* samples, int count)
+    internal static void Wave_Writer_write(Wave_Writer* writer, short* samples, int count)
     {
         ((FileStream) GCHandle.FromIntPtr(writer->file).Target).Write(new ReadOnlySpan<byte>(samples, count * 2));
         writer->sample_count += count;
     }
 
     // Wave_Writer::close
-    internal static void pi(Wave_Writer* writer)
+    internal static void Wave_Writer_close(Wave_Writer* writer)
     {
         if (writer->file == IntPtr.Zero)
         {
@@ -174,8 +174,8 @@ internal static unsafe class Module1
     }
 
     // Wave_Writer::~Wave_Writer
-    internal static void pj(Wave_Writer* writer)
+    internal static void Wave_Writer_destructor(Wave_Writer* writer)
     {
-        pi(writer);
+        Wave_Writer_close(writer);
     }
 }

@@ -18,7 +18,7 @@ namespace ExtractNsf
             {
                 if (memory != null)
                 {
-                    instance = Module1.adh(memory);
+                    instance = Module1.Nsf_Emu_constructor(memory);
                     constructed = true;
                 }
                 else
@@ -31,7 +31,7 @@ namespace ExtractNsf
             {
                 if (!constructed)
                 {
-                    Module1.op((void*) memory);
+                    Module1.Nsf_Emu_delete((void*) memory);
                 }
             }
             this.emu = instance;
@@ -45,7 +45,7 @@ namespace ExtractNsf
 
         private void FinalizeEmulator()
         {
-            this.agv();
+            this.DestroyEmulator();
         }
 
         public unsafe int SampleRate
@@ -56,7 +56,7 @@ namespace ExtractNsf
             }
             set
             {
-                sbyte* error = Module1.wt((Music_Emu*) this.emu, value);
+                sbyte* error = Module1.Music_Emu_set_sample_rate((Music_Emu*) this.emu, value);
                 if (error != null)
                 {
                     throw new Exception(new string(error));
@@ -107,13 +107,13 @@ namespace ExtractNsf
         {
             get
             {
-                return Module1.xd((Music_Emu*) this.emu);
+                return Module1.Music_Emu_tell((Music_Emu*) this.emu);
             }
         }
 
         public unsafe void StartTrack(int trackNumber)
         {
-            sbyte* error = Module1.xa((Music_Emu*) this.emu, trackNumber);
+            sbyte* error = Module1.Music_Emu_start_track((Music_Emu*) this.emu, trackNumber);
             if (error != null)
             {
                 throw new Exception(new string(error));
@@ -124,7 +124,7 @@ namespace ExtractNsf
         {
             using (marshal_context context = new marshal_context())
             {
-                sbyte* error = Module1.wf((Gme_File*) this.emu, context.marshal_as_char(path));
+                sbyte* error = Module1.Gme_File_load_file((Gme_File*) this.emu, context.marshal_as_char(path));
                 if (error != null)
                 {
                     throw new Exception(new string(error));
@@ -136,7 +136,7 @@ namespace ExtractNsf
         {
             fixed (short* samples = buffer)
             {
-                sbyte* error = Module1.xb((Music_Emu*) this.emu, buffer.Length, samples);
+                sbyte* error = Module1.Music_Emu_play((Music_Emu*) this.emu, buffer.Length, samples);
                 if (error != null)
                 {
                     throw new Exception(new string(error));
@@ -144,13 +144,13 @@ namespace ExtractNsf
             }
         }
 
-        unsafe private void agv()
+        unsafe private void DestroyEmulator()
         {
             Nsf_Emu* current = this.emu;
             if (current != null)
             {
-                Module1.adi(current);
-                Module1.op((void*) current);
+                Module1.Nsf_Emu_destructor(current);
+                Module1.Nsf_Emu_delete((void*) current);
             }
             this.emu = null;
         }
@@ -160,11 +160,11 @@ namespace ExtractNsf
         {
             if (disposing)
             {
-                this.agv();
+                this.DestroyEmulator();
             }
             else
             {
-                this.agv();
+                this.DestroyEmulator();
             }
         }
 

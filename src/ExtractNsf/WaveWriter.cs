@@ -20,7 +20,7 @@ namespace ExtractNsf
                 {
                     if (memory != null)
                     {
-                        instance = Module1.pg(memory, sampleRate, context.marshal_as_wchar(path));
+                        instance = Module1.Wave_Writer_constructor(memory, sampleRate, context.marshal_as_wchar(path));
                         constructed = true;
                     }
                     else
@@ -67,13 +67,13 @@ namespace ExtractNsf
         {
             fixed (short* data = samples)
             {
-                Module1.ph(this.writer, data, samples.Length);
+                Module1.Wave_Writer_write(this.writer, data, samples.Length);
             }
         }
 
         public unsafe void Close()
         {
-            Module1.pi(this.writer);
+            Module1.Wave_Writer_close(this.writer);
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -94,7 +94,7 @@ namespace ExtractNsf
             Wave_Writer* current = this.writer;
             if (current != null)
             {
-                Module1.pj(current);
+                Module1.Wave_Writer_destructor(current);
                 Module1.delete((void*) current, 0x18);
             }
             this.writer = null;
