@@ -1,5 +1,5 @@
 // Stand-in for Game_Music_Emu's Gme_File, Music_Emu and Nsf_Emu: only the fields that ExtractNsf uses, at the
-// offsets it reads them from, and libgme's emulator, to which Module1 hands the emulation on.
+// native classes' offsets and size, and libgme's emulator, to which Module1 hands the emulation on.
 using System;
 using System.Runtime.InteropServices;
 

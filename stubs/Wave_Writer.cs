@@ -1,5 +1,5 @@
 // Stand-in for the Wave_Writer of Game_Music_Emu's demo player, which no package holds: the fields of a
-// 16-bit PCM WAV file writer, at the offsets that WaveWriter reads them from; Module1 holds its members.
+// 16-bit PCM WAV file writer, at the native class's offsets and size; Module1 holds its members.
 using System;
 using System.Runtime.InteropServices;
 

@@ -20,12 +20,12 @@ namespace msclr.interop
 
         unsafe private void DisposeBuffer()
         {
-            Module1.delete_array((void*) this._ptr);
+            Module1.delete_array(this._ptr);
         }
 
         unsafe private void FinalizeBuffer()
         {
-            Module1.delete_array((void*) this._ptr);
+            Module1.delete_array(this._ptr);
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -33,7 +33,7 @@ namespace msclr.interop
         {
             if (disposing)
             {
-                Module1.delete_array((void*) this._ptr);
+                Module1.delete_array(this._ptr);
             }
             else
             {

@@ -11,7 +11,7 @@ namespace ExtractNsf
 
         public unsafe NsfEmu()
         {
-            Nsf_Emu* memory = (Nsf_Emu*) Module1.malloc((uint) 0x3d98);
+            Nsf_Emu* memory = (Nsf_Emu*) Module1.malloc((uint) sizeof(Nsf_Emu));
             Nsf_Emu* instance = null;
             bool constructed = false;
             try
@@ -31,11 +31,11 @@ namespace ExtractNsf
             {
                 if (!constructed)
                 {
-                    Module1.Nsf_Emu_delete((void*) memory);
+                    Module1.Nsf_Emu_delete(memory);
                 }
             }
             this.emu = instance;
-            *((sbyte*) ((byte*) instance + 0xe0)) = (sbyte) 1;
+            instance->music.ignore_silence = true;
         }
 
         ~NsfEmu()
@@ -52,7 +52,7 @@ namespace ExtractNsf
         {
             get
             {
-                return *((int*) ((byte*) this.emu + 0xc0));
+                return this.emu->music.sample_rate;
             }
             set
             {
@@ -68,7 +68,7 @@ namespace ExtractNsf
         {
             set
             {
-                *((double*) ((byte*) this.emu + 0xb8)) = value;
+                this.emu->music.gain = value;
             }
         }
 
@@ -76,7 +76,7 @@ namespace ExtractNsf
         {
             get
             {
-                return *((int*) ((byte*) this.emu + 8));
+                return this.emu->music.file.track_count;
             }
         }
 
@@ -84,7 +84,7 @@ namespace ExtractNsf
         {
             get
             {
-                return *((int*) ((byte*) this.emu + 0xc4));
+                return this.emu->music.current_track;
             }
         }
 
@@ -93,8 +93,8 @@ namespace ExtractNsf
             get
             {
                 Gme_File* file = (Gme_File*) this.emu;
-                sbyte* text = (sbyte*) *((IntPtr*) ((byte*) file + 0x10));
-                *((IntPtr*) ((byte*) file + 0x10)) = IntPtr.Zero;
+                sbyte* text = file->warning;
+                file->warning = null;
                 if (text == null)
                 {
                     return null;
@@ -150,7 +150,7 @@ namespace ExtractNsf
             if (current != null)
             {
                 Module1.Nsf_Emu_destructor(current);
-                Module1.Nsf_Emu_delete((void*) current);
+                Module1.Nsf_Emu_delete(current);
             }
             this.emu = null;
         }

@@ -13,7 +13,7 @@ namespace ExtractNsf
         {
             using (marshal_context context = new marshal_context())
             {
-                Wave_Writer* memory = (Wave_Writer*) Module1.malloc((uint) 0x18);
+                Wave_Writer* memory = (Wave_Writer*) Module1.malloc((uint) sizeof(Wave_Writer));
                 Wave_Writer* instance = null;
                 bool constructed = false;
                 try
@@ -33,7 +33,7 @@ namespace ExtractNsf
                 {
                     if (!constructed)
                     {
-                        Module1.delete((void*) memory, 0x18);
+                        Module1.delete(memory, (uint) sizeof(Wave_Writer));
                     }
                 }
                 this.writer = instance;
@@ -52,14 +52,14 @@ namespace ExtractNsf
 
         unsafe public void EnableStereo()
         {
-            *((int*) ((byte*) this.writer + 20)) = 2;
+            this.writer->chan_count = 2;
         }
 
         public unsafe int SampleCount
         {
             get
             {
-                return *((int*) ((byte*) this.writer + 8));
+                return this.writer->sample_count;
             }
         }
 
@@ -95,7 +95,7 @@ namespace ExtractNsf
             if (current != null)
             {
                 Module1.Wave_Writer_destructor(current);
-                Module1.delete((void*) current, 0x18);
+                Module1.delete(current, (uint) sizeof(Wave_Writer));
             }
             this.writer = null;
         }

@@ -7,15 +7,15 @@ namespace std
     internal struct exception_ptr
     {
         [SpecialName]
-        public unsafe static void CopyFrom(exception_ptr* A_0, exception_ptr* A_1)
+        public unsafe static void CopyFrom(exception_ptr* to, exception_ptr* from)
         {
-            Module1.__ExceptionPtrCopy((void*) A_0, (void*) A_1);
+            Module1.__ExceptionPtrCopy(to, from);
         }
 
         [SpecialName]
-        public unsafe static void Destroy(exception_ptr* A_0)
+        public unsafe static void Destroy(exception_ptr* pointer)
         {
-            Module1.__ExceptionPtrDestroy((void*) A_0);
+            Module1.__ExceptionPtrDestroy(pointer);
         }
     }
 }
